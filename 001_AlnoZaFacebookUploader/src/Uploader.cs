@@ -309,7 +309,9 @@ namespace AlnoZa.FacebookUploader
             
             catch (FacebookException fbEx)
             {
-                this.result = Utils.WebRelatedTypes.UploadResult.FacebookException;
+                // The limit check sets its own result before it throws.
+                if (this.result != Utils.WebRelatedTypes.UploadResult.FileSizeOrDurationLimitExceeded)
+                    this.result = Utils.WebRelatedTypes.UploadResult.FacebookException;
                 StringBuilder sb = new StringBuilder("FacebookException in ThreadFunc:");
                 sb.AppendFormat("\nErrorType{0}, ErrorCode{1}\n{2}", fbEx.ErrorType, fbEx.ErrorCode, fbEx.ToString());
                 if (fbEx.InnerException != null)

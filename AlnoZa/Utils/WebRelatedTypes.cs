@@ -1,0 +1,16 @@
+namespace AlnoZa.Utils
+{
+    public class WebRelatedTypes
+    {
+        public enum UploadResult
+        {
+            Ok,
+            FileSizeOrDurationLimitExceeded,
+            FacebookWebException,
+            FacebookException,
+            UploadCanceled,
+            NotAuthenticated,
+            UnknownError
+        }
+    }
+}

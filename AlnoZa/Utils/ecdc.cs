@@ -1,0 +1,14 @@
+namespace AlnoZa.Utils
+{
+    /// <summary>
+    /// Stand-in for the protection's decoder of hidden keys (see ../shared/DESIGN.md):
+    /// it decodes nothing and hands the text back unchanged.
+    /// </summary>
+    public static class ecdc
+    {
+        public static string make(string text, string key, bool encode)
+        {
+            return text;
+        }
+    }
+}
