@@ -1,0 +1,28 @@
+namespace AlnoZa.VideoUtils
+{
+    /// <summary>
+    /// The output settings of a conversion. Bitrates in bits per second; a size or rate of 0 keeps
+    /// the source's.
+    /// </summary>
+    public class Preset
+    {
+        public Preset()
+        {
+            Name = Description = Category = Extension = VideoCodec = AudioCodec = "";
+        }
+
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string Category { get; set; }
+        public string Extension { get; set; }
+        public string VideoCodec { get; set; }
+        public string AudioCodec { get; set; }
+        public int VideoWidth { get; set; }
+        public int VideoHeight { get; set; }
+        public int VideoBitrate { get; set; }
+        public double VideoFrameRate { get; set; }
+        public int AudioBitrate { get; set; }
+        public int AudioSampleRate { get; set; }
+        public int AudioChannels { get; set; }
+    }
+}
