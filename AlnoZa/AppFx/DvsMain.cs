@@ -46,6 +46,7 @@ namespace AlnoZa.AppFx
         protected bool suppressWndProc;
 
         private readonly string appName;
+        private readonly string appFile;
         private readonly string appDir;
         private readonly string logFile;
         private StreamWriter logStream;
@@ -54,7 +55,9 @@ namespace AlnoZa.AppFx
         public DvsMain()
         {
             appName = GetType().Assembly.GetName().Name;
-            appDir = Path.GetDirectoryName(GetType().Assembly.Location);
+            // The program's own file, also where a test host runs a shadow copy of it.
+            appFile = new Uri(GetType().Assembly.CodeBase).LocalPath;
+            appDir = Path.GetDirectoryName(appFile);
             versionStr = GetType().Assembly.GetName().Version.ToString();
             appRegKey = @"Software\AlnoZa\" + appName;
             appRoamingDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AlnoZa", appName) + Path.DirectorySeparatorChar;
@@ -179,7 +182,7 @@ namespace AlnoZa.AppFx
         {
             string[] args = Environment.GetCommandLineArgs();
             string arguments = string.Join(" ", args.Skip(1).Select(a => "\"" + a + "\""));
-            string program = GetType().Assembly.Location;
+            string program = appFile;
             // Under Mono the program runs through the runtime.
             if (Type.GetType("Mono.Runtime") != null)
             {
