@@ -52,33 +52,43 @@ static class Gui
     }
 
     /// <summary>
-    /// Runs act on the next modal dialog (or message box) that opens, from the message loop.
+    /// Runs act on the modal dialog (or message box) that is open, from the message loop, until
+    /// act returns true.
     /// </summary>
-    public static void OnDialog(Action<Form> act)
+    public static void OnDialog(Func<Form, bool> act)
     {
         Timer timer = new Timer { Interval = 100 };
         timer.Tick += (s, e) =>
         {
             Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-            if (dialog == null)
-                return;
-            timer.Dispose();
-            act(dialog);
+            if (dialog != null && act(dialog))
+                timer.Dispose();
         };
         timer.Start();
     }
 
-    /// <summary>Accepts the next dialog and returns its texts.</summary>
-    public static Func<string> AcceptDialog()
+    /// <summary>Accepts the next dialog, after fill; returns a reader of the dialog's texts.</summary>
+    public static Func<string> AcceptDialog(Action<Form> fill = null)
     {
         string text = null;
-        OnDialog(d => { text = Texts(d); ((Control)d.AcceptButton ?? d.Controls.OfType<Button>().First()).Select(); d.DialogResult = DialogResult.OK; });
+        OnDialog(d =>
+        {
+            fill?.Invoke(d);
+            text = Texts(d);
+            if (d.AcceptButton != null)
+                d.AcceptButton.PerformClick();
+            else
+                d.DialogResult = DialogResult.OK;
+            return true;
+        });
         return () => text;
     }
 
+    /// <summary>The texts of a window and its controls; a message box's message too.</summary>
     public static string Texts(Control c)
     {
-        return c.Text + "\n" + string.Join("\n", c.Controls.Cast<Control>().Select(Texts));
+        FieldInfo message = c.GetType().GetField("msgbox_text", All);
+        return c.Text + "\n" + (message == null ? "" : message.GetValue(c) + "\n") + string.Join("\n", c.Controls.Cast<Control>().Select(Texts));
     }
 
     public static void Pump(int ms)
@@ -92,6 +102,28 @@ static class Gui
         for (DateTime end = DateTime.Now.AddMilliseconds(ms); !condition() && DateTime.Now < end; System.Threading.Thread.Sleep(20))
             Application.DoEvents();
         return condition();
+    }
+
+    /// <summary>Makes a clip with ffmpeg: a test picture and a tone, or a tone only for .mp3.</summary>
+    public static string Clip(string dir, string name, int seconds = 2)
+    {
+        Directory.CreateDirectory(dir);
+        string path = Path.Combine(dir, name);
+        string video = name.EndsWith(".mp3") ? "" : "-f lavfi -i testsrc=duration=" + seconds + ":size=160x120:rate=10 ";
+        using (var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg",
+            "-v error -y " + video + "-f lavfi -i sine=duration=" + seconds + " -shortest \"" + path + "\"") { UseShellExecute = false }))
+            p.WaitForExit();
+        return path;
+    }
+
+    /// <summary>A script that records its arguments in the file named log, for a program that must not really run.</summary>
+    public static string Recorder(string dir, string log)
+    {
+        Directory.CreateDirectory(dir);
+        string script = Path.Combine(dir, "record.sh");
+        File.WriteAllText(script, "#!/bin/sh\necho \"$@\" >> \"" + log + "\"\n");
+        System.Diagnostics.Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
+        return script;
     }
 
     /// <summary>Forgets what a program stored: its registry key and its folders.</summary>

@@ -187,7 +187,7 @@ namespace AlnoZa.AVConverter
             double duration = item.Info.Duration;
             try
             {
-                using (Process process = FFmpeg.Start(FFmpeg.Program(directory, "ffmpeg"), Arguments(item) + " -progress pipe:1 " + FFmpeg.Quote(temp)))
+                using (Process process = FFmpeg.Start(FFmpeg.Program(directory, "ffmpeg"), Arguments(item) + " -progress pipe:1 " + FFmpeg.PathArg(temp)))
                 {
                     ffmpeg = process;
                     string line;
@@ -221,7 +221,7 @@ namespace AlnoZa.AVConverter
         private string Arguments(ConversionItem item)
         {
             CultureInfo inv = CultureInfo.InvariantCulture;
-            StringBuilder args = new StringBuilder("-y -nostdin -v error -i " + FFmpeg.Quote(item.FileName));
+            StringBuilder args = new StringBuilder("-y -nostdin -v error -i " + FFmpeg.PathArg(item.FileName));
             bool audioOnly = VideoDefs.AudioFormats.Contains(Path.GetExtension(item.OutFileName).ToLowerInvariant());
             if (audioOnly || item.Info.SelectedVideoTrackId < 0)
                 args.Append(" -vn");

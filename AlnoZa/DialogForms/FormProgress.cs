@@ -34,6 +34,7 @@ namespace AlnoZa.DialogForms
         private ProgressDisplayMode displayMode;
         private string captionBase = "";
         private string outputFolder;
+        private bool hiding;
 
         public FormProgress(StopProgressHandler onStop, Form owner)
         {
@@ -55,7 +56,7 @@ namespace AlnoZa.DialogForms
             buttonOpenFolder.Click += (s, e) => FileUtils.OpenDirectory(outputFolder);
             FormClosing += (s, e) =>
             {
-                if (e.CloseReason == CloseReason.UserClosing)
+                if (e.CloseReason == CloseReason.UserClosing && !hiding)
                 {
                     e.Cancel = true;
                     Stop();
@@ -102,7 +103,13 @@ namespace AlnoZa.DialogForms
 
         public void HideAndClear()
         {
-            Hide();
+            // A modal window ends through its result, so that its owner is enabled again.
+            hiding = true;
+            if (Modal)
+                DialogResult = DialogResult.OK;
+            else
+                Hide();
+            hiding = false;
             lines.Items.Clear();
             progress.Value = totalProgress.Value = 0;
             Text = captionBase;

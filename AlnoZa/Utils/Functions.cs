@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Media;
 
 namespace AlnoZa.Utils
 {
@@ -14,9 +13,19 @@ namespace AlnoZa.Utils
         // The program that shuts the machine down.
         public static string ShutdownCommand = "shutdown";
 
+        /// <summary>
+        /// A short high tone for success, a low one for a stop, played by the player program.
+        /// </summary>
         public static void PlayFinishSound(FinishSound sound)
         {
-            (sound == FinishSound.Success ? SystemSounds.Asterisk : SystemSounds.Hand).Play();
+            string tone = "sine=frequency=" + (sound == FinishSound.Success ? 880 : 220) + ":duration=0.3";
+            try
+            {
+                Process.Start(new ProcessStartInfo(VideoUtils.AudioFilePlayer.PlayerCommand, "-nodisp -autoexit -loglevel quiet -f lavfi " + tone) { UseShellExecute = false });
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+            }
         }
 
         /// <summary>
