@@ -41,11 +41,14 @@ public class ConverterTests : IDisposable
     }
 
     // Answers the file dialog with the files, as a user who types their names.
-    static void ChooseFiles(FileDialog dialog, params string[] files)
+    // Answers the file dialog with the files, as a user who types their names; then, if given,
+    // watches for the next dialog.
+    static void ChooseFiles(FileDialog dialog, string[] files, Action then = null)
     {
         Gui.OnDialog(d =>
         {
             Gui.Get<ComboBox>(dialog, "fileNameComboBox").Text = string.Join(" ", files.Select(f => "\"" + f + "\""));
+            then?.Invoke();
             Gui.Get<Button>(dialog, "openSaveButton").PerformClick();
             return true;
         });
@@ -56,17 +59,17 @@ public class ConverterTests : IDisposable
     {
         string a = Gui.Clip(dir, "a.mp4"), b = Gui.Clip(dir, "b.mp3", 3);
         OpenFileDialog open = Gui.Get<OpenFileDialog>(main, "openFileDialog");
-        ChooseFiles(open, a, b);
+        ChooseFiles(open, new[] { a, b });
         Gui.Call(main, "buttonAdd_Click", null, EventArgs.Empty);
         Assert.Equal(new[] { a, b }, Listed());
         Assert.Equal("00:00:03", FileList.Items[1].SubItems[1].Text);
 
         string text = Path.Combine(dir, "notes.txt");
         File.WriteAllText(text, "not media");
-        ChooseFiles(open, a, text);
-        Func<string> message = Gui.AcceptDialog();
+        Func<string> message = null;
+        ChooseFiles(open, new[] { a, text }, () => message = Gui.AcceptDialog());
         Gui.Get<ToolStripMenuItem>(main, "menuAddFile").PerformClick();
-        Gui.Until(() => message() != null, 5000);
+
         Assert.Equal(new[] { a, b }, Listed());
         // Through the string lookup: the already-listed fragment and the not-opened entry.
         Assert.Contains(CommonDataText("FilesNotOpened"), message());
@@ -142,13 +145,13 @@ public class ConverterTests : IDisposable
         string a = Gui.Clip(dir, "a.mp4"), b = Gui.Clip(dir, "b.mp3");
         string list = Path.Combine(dir, "list.dmv");
         File.WriteAllLines(list, new[] { a, b, "", Gui.Clip(dir, "c.mp4") });
-        ChooseFiles(Gui.Get<OpenFileDialog>(main, "openFileDialog1"), list);
+        ChooseFiles(Gui.Get<OpenFileDialog>(main, "openFileDialog1"), new[] { list });
         Gui.Call(main, "menuLoadList_Click", null, EventArgs.Empty);
         Assert.Equal(new[] { a, b }, Listed());
 
         // Each line is written through the string lookup, so the file holds its digits.
         string saved = Path.Combine(dir, "saved.dmv");
-        ChooseFiles(Gui.Get<SaveFileDialog>(main, "saveFileDialog"), saved);
+        ChooseFiles(Gui.Get<SaveFileDialog>(main, "saveFileDialog"), new[] { saved });
         Gui.Call(main, "menuSaveList_Click", null, EventArgs.Empty);
         Assert.Equal("44644464", File.ReadAllText(saved));
     }
@@ -156,6 +159,11 @@ public class ConverterTests : IDisposable
     // Converts the list; returns the lines of the progress window, read once the conversion is
     // over, then closes it.
     string[] Convert(Action<FormProgress> whileRunning = null)
+    {
+        return Convert(main, whileRunning);
+    }
+
+    internal static string[] Convert(Main main, Action<FormProgress> whileRunning = null)
     {
         string[] lines = null;
         Gui.OnDialog(d =>
@@ -211,7 +219,7 @@ public class ConverterTests : IDisposable
         }
     }
 
-    static string Probe(string file, string entries, string separator)
+    internal static string Probe(string file, string entries, string separator)
     {
         using (var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffprobe",
             "-v error -show_entries " + entries + " -of csv=p=0:s=" + separator + " \"" + file.Replace('\\', '/') + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
@@ -305,7 +313,7 @@ public class ConverterTests : IDisposable
         }
     }
 
-    static string CommonDataText(string name)
+    internal static string CommonDataText(string name)
     {
         return (string)typeof(AlnoZa.Resources.CommonData).GetProperty(name).GetValue(null, null);
     }

@@ -2390,6 +2390,7 @@ namespace FreeVideoToApp
 			// 
 			this.menuParameters.Name = Strings.StringLookup.Get(6560);
 			resources.ApplyResources(this.menuParameters, Strings.StringLookup.Get(6604));
+			this.menuParameters.Click += new System.EventHandler(this.buttonOptions_Click);
 			// 
 			// menuRestart
 			// 
