@@ -62,5 +62,25 @@ namespace AlnoZa.Resources
         public static string Presets { get { return Get(); } }
         public static string NewPreset { get { return Get(); } }
         public static string DeletePreset { get { return Get(); } }
+        public static string ProgramFailed { get { return Get(); } }
+        public static string VideoDownloading { get { return Get(); } }
+        public static string LinkNotContainVideo { get { return Get(); } }
+        public static string NoVideoData { get { return Get(); } }
+        public static string NotYouTubeLink { get { return Get(); } }
+        public static string CreateFileErrorPartOne { get { return Get(); } }
+        public static string CreateFileErrorPartTwo { get { return Get(); } }
+        public static string NoConnection { get { return Get(); } }
+        public static string DownloadFailedSeeFaq { get { return Get(); } }
+        public static string Link { get { return Get(); } }
+        public static string Add { get { return Get(); } }
+        public static string Remove { get { return Get(); } }
+        public static string Browse { get { return Get(); } }
+        public static string Quality { get { return Get(); } }
+        public static string OutputFolder { get { return Get(); } }
+        public static string BurnerMode { get { return Get(); } }
+        public static string KeepDownloadedFiles { get { return Get(); } }
+        public static string HideOnSuccess { get { return Get(); } }
+        public static string MultithreadedDownload { get { return Get(); } }
+        public static string Convert { get { return Get(); } }
     }
 }

@@ -11,6 +11,23 @@ namespace AlnoZa.VideoUtils
             Name = Description = Category = Extension = VideoCodec = AudioCodec = "";
         }
 
+        public Preset(int videoWidth, int videoHeight, double videoFrameRate, int videoBitrate, int audioBitrate, int audioSampleRate, int audioChannels,
+            int reserved1, int reserved2, string name, string description, string category, string extension, string videoCodec) : this()
+        {
+            VideoWidth = videoWidth;
+            VideoHeight = videoHeight;
+            VideoFrameRate = videoFrameRate;
+            VideoBitrate = videoBitrate;
+            AudioBitrate = audioBitrate;
+            AudioSampleRate = audioSampleRate;
+            AudioChannels = audioChannels;
+            Name = name;
+            Description = description;
+            Category = category;
+            Extension = extension;
+            VideoCodec = videoCodec;
+        }
+
         public string Name { get; set; }
         public string Description { get; set; }
         public string Category { get; set; }

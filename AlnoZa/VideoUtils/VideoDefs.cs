@@ -57,6 +57,24 @@ namespace AlnoZa.VideoUtils
             return Answers("ffmpeg") && Answers("ffprobe");
         }
 
+        /// <summary>
+        /// Opens the file in the converter; false when it can't be read.
+        /// </summary>
+        public static bool OpenFileWithConverter(string fileName, AlnoZa.VideoFileToIPOD.CVideoConverterClass converter, bool showErrors)
+        {
+            try
+            {
+                converter.Open(fileName);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                if (showErrors)
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
+                return false;
+            }
+        }
+
         private static bool Answers(string program)
         {
             try

@@ -100,6 +100,59 @@ namespace YouTubeDvdConverter
     private bool successful;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
+    public YouTubeDvdDownloader(AlnoZa.Utils.ILogWriter logWriter)
+    {
+      this.logWriter = logWriter;
+      this.worker = new BackgroundWorker();
+      this.worker.WorkerReportsProgress = true;
+      this.worker.WorkerSupportsCancellation = true;
+      this.worker.DoWork += new DoWorkEventHandler(this.OnWorkerDoWork);
+      this.worker.ProgressChanged += new ProgressChangedEventHandler(this.OnWorkerProgressChanged);
+      this.worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.OnWorkerCompleted);
+      this.downloader = new AlnoZa.HttpVideoDownloader.CHttpVideoDownloadClass();
+      this.downloader.Progress += new DownloadProgressHandler(this.OnConvertProgress);
+      this.converter = new AlnoZa.VideoFileToIPOD.CVideoConverterClass();
+      this.dvdCreater = new AlnoZa.DVSDVDVideoCreater.CDVDCreaterClass();
+      this.dvdCreater.Progress += new DvdProgressHandler(this.OnDvdProgress);
+      this.createdFolders = new List<string>();
+      this.downloadedFiles = new List<string>();
+      this.convertTimerCallback = new TimerCallback(this.OnConvertTimer);
+      this.convertTimer = new System.Threading.Timer(this.convertTimerCallback, null, Timeout.Infinite, Timeout.Infinite);
+      // Auto-reset: each conversion waits for its own end.
+      this.conversionFinished = new EventWaitHandle(false, EventResetMode.AutoReset);
+      this.lastOutputFolder = string.Empty;
+      this.faqErrorMessage = CommonData.DownloadFailedSeeFaq;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void OnWorkerDoWork(object sender, DoWorkEventArgs e)
+    {
+      ML3GbDAt2XTl6ghhix.qpgJMvY65siQJLQfE9 settings = (ML3GbDAt2XTl6ghhix.qpgJMvY65siQJLQfE9)e.Argument;
+      this.downloadingInfos = settings.DownloadingInfos;
+      this.videosCount = settings.VideosCount;
+      this.qualityIndex = settings.QualityIndex;
+      this.burnerMode = settings.BurnerMode;
+      this.keepDownloadedFiles = settings.KeepDownloadedFiles;
+      this.hideOnSuccess = settings.HideOnSuccess;
+      this.multiThreaded = settings.MultiThreaded;
+      this.outputFolder = settings.OutputFolder;
+      this.dvdFolder = settings.DvdFolder;
+      // A cancel left from an earlier run ends that run only.
+      this.cancelRequested = false;
+      this.failedCount = 0;
+      this.successful = false;
+      this.resultMessage = null;
+      foreach (DownloadingInfo info in this.downloadingInfos)
+      {
+        info.DownloadingIndex = -1;
+      }
+      if (this.downloadingInfos.Count > 0)
+      {
+        this.DownloadNext();
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool IsSuccessful()
     {
       return this.successful;
