@@ -24,6 +24,7 @@ public class ConverterOptionsTests : IDisposable
 
     public void Dispose()
     {
+        Gui.StopWatching();
         if (!main.IsDisposed)
             main.Close();
         Gui.ResetProgram("FreeVideoToApp");

@@ -24,6 +24,7 @@ public class ConverterStartTests : IDisposable
 
     public void Dispose()
     {
+        Gui.StopWatching();
         if (main != null && !main.IsDisposed)
             main.Close();
         if (Directory.Exists(dir))

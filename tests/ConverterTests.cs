@@ -28,6 +28,7 @@ public class ConverterTests : IDisposable
 
     public void Dispose()
     {
+        Gui.StopWatching();
         if (!main.IsDisposed)
             main.Close();
         Directory.Delete(dir, true);

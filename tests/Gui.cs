@@ -58,6 +58,7 @@ static class Gui
     public static void OnDialog(Func<Form, bool> act)
     {
         Timer timer = new Timer { Interval = 100 };
+        watchers.Add(timer);
         timer.Tick += (s, e) =>
         {
             Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
@@ -65,6 +66,15 @@ static class Gui
                 timer.Dispose();
         };
         timer.Start();
+    }
+
+    static readonly System.Collections.Generic.List<Timer> watchers = new System.Collections.Generic.List<Timer>();
+
+    /// <summary>Stops watching for dialogs, after a test that failed while it watched.</summary>
+    public static void StopWatching()
+    {
+        watchers.ForEach(t => t.Dispose());
+        watchers.Clear();
     }
 
     /// <summary>Accepts the next dialog, after fill; returns a reader of the dialog's texts.</summary>
