@@ -52,8 +52,12 @@ public class DvdTests : IDisposable
         }
     }
 
-    // Runs a conversion; returns the progress window's lines once the run is over.
-    string[] Convert(int quality, bool keep = false, int burner = 2, bool hide = false, Func<FormProgress, bool> stop = null)
+    // The messages shown during the last run.
+    readonly System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
+
+    // Runs a conversion; returns the progress window's lines once the run is over. stop, given
+    // the lines and the messages so far, tells when to press Stop.
+    string[] Convert(int quality, bool keep = false, int burner = 2, bool hide = false, Func<string[], bool> stop = null)
     {
         Gui.Get<ComboBox>(main, "comboQuality").SelectedIndex = quality;
         Gui.Get<ComboBox>(main, "comboBurner").SelectedIndex = burner;
@@ -63,15 +67,27 @@ public class DvdTests : IDisposable
         bool stopped = false;
         Gui.OnDialog(d =>
         {
-            FormProgress progress = d as FormProgress;
-            if (progress == null)
+            // Yes to overwriting the DVD; other messages, also those of the downloader's thread,
+            // are closed on their thread.
+            Form[] open = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !(f is FormProgress)).ToArray();
+            foreach (Form message in open)
             {
-                // Yes to overwriting the DVD; other messages are closed.
-                d.DialogResult = DialogResult.Yes;
-                return false;
+                try
+                {
+                    message.BeginInvoke((Action)(() => message.DialogResult = DialogResult.Yes));
+                    messages.Add(Gui.Texts(message));
+                }
+                catch (InvalidOperationException)
+                {
+                    // Closed meanwhile.
+                }
             }
+            FormProgress progress = Application.OpenForms.OfType<FormProgress>().FirstOrDefault(f => f.Visible);
+            // The rest waits for the next tick, once the messages are gone.
+            if (progress == null || open.Length > 0)
+                return false;
             lines = progress.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
-            if (stop != null && !stopped && stop(progress))
+            if (stop != null && !stopped && stop(lines.Concat(messages).ToArray()))
             {
                 stopped = true;
                 Gui.Get<Button>(progress, "buttonStop").PerformClick();
@@ -161,5 +177,77 @@ public class DvdTests : IDisposable
         // Converted to MPEG-2 for quality 4, from MP4 to the FLV quality's file for 6.
         Assert.Equal(new[] { "one.5962", "one.5974" }, Downloaded());
         Assert.Equal("mpeg2video", ConverterTests.Probe(Path.Combine(folder, "one.5962"), "stream=codec_name", "|").Split('|')[0]);
+    }
+
+    [Fact]
+    public void CancelDuringDownloadAndDvdBuildStopsAndCleansUp()
+    {
+        Add(Site + "/watch?v=one", Site + "/watch?v=two");
+        site.BytesPerSecond = 10000;
+        string[] lines = Convert(3, stop: l => l.Contains(Text("VideoDownloading")));
+        Assert.Contains(Text("CancelProcess"), lines);
+        Assert.Empty(Downloaded());
+
+        site.BytesPerSecond = 0;
+        lines = Convert(3, stop: l => l.Contains(FreeYouTubeToDVDConverter.StringResources.DVDVideoCreation));
+        Assert.Contains(Text("CancelProcess"), lines);
+        Assert.Empty(Downloaded());
+        Assert.False(Directory.Exists(Path.Combine(folder, "6102")));
+
+        lines = Convert(3);
+        Assert.Contains(Text("ConversionCompleteSuccessful"), lines);
+        Assert.True(HasDvd());
+    }
+
+    [Fact]
+    public void RetryIntoTheSameFolderReusesTheDownloads()
+    {
+        Add(Site + "/watch?v=one");
+        Convert(3, keep: true);
+        site.Dispose();
+        Directory.Delete(Path.Combine(folder, "VIDEO_TS"), true);
+        string[] lines = Convert(3, keep: true);
+        Assert.Contains(Text("ConversionCompleteSuccessful"), lines);
+        Assert.True(HasDvd());
+    }
+
+    [Fact]
+    public void FailuresAreReported()
+    {
+        // A page without a video: its message, and the run goes on.
+        Add(Site + "/watch?v=nothing", Site + "/watch?v=one");
+        string[] lines = Convert(3);
+        Assert.Contains(messages, m => m.Contains(Text("LinkNotContainVideo")));
+        Assert.Contains(Text("ConversionCompleteSuccessful"), lines);
+
+        // Nothing downloaded at all: the FAQ message.
+        List.Nodes.Clear();
+        messages.Clear();
+        Add(Site + "/watch?v=nothing");
+        Convert(3, stop: l => l.Any(m => m.Contains(Text("DownloadFailedSeeFaq"))));
+        Assert.Contains(messages, m => m.Contains(Text("DownloadFailedSeeFaq")));
+    }
+
+    [Fact]
+    public void BurnerModesStartTheBurnerOrHideTheWindow()
+    {
+        string burner = Path.Combine(Path.GetDirectoryName(new Uri(typeof(DvdTests).Assembly.CodeBase).LocalPath), "Burner.exe");
+        string log = Path.Combine(Path.GetDirectoryName(burner), "burner.log");
+        File.Delete(log);
+        System.Diagnostics.Process.Start(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName, "\"" + burner + "\" --register").WaitForExit();
+        Add(Site + "/watch?v=one");
+        foreach (int mode in new[] { 0, 1 })
+        {
+            Convert(3, keep: true, burner: mode);
+            Assert.False(Gui.Get<FormProgress>(main, "progress").Visible);
+            Assert.True(Gui.Until(() => File.Exists(log) && File.ReadAllLines(log).Length == mode + 1, 10000));
+            string call = File.ReadAllLines(log)[mode];
+            // The arguments around the folder come through the string lookup.
+            Assert.Contains("6290" + folder + "62966302", call);
+            Assert.Equal(mode == 1, call.EndsWith("6328"));
+        }
+        Convert(3, keep: true, burner: 2, hide: true);
+        Assert.False(Gui.Get<FormProgress>(main, "progress").Visible);
+        Assert.Equal(2, File.ReadAllLines(log).Length);
     }
 }

@@ -106,9 +106,12 @@ public class VideoSite : IDisposable
         using (FileStream source = File.OpenRead(file))
         {
             source.Position = from;
-            byte[] buffer = new byte[16 * 1024];
-            for (long left = to - from + 1; left > 0 && listener.IsListening;)
+            byte[] buffer = new byte[BytesPerSecond > 0 ? 1024 : 16 * 1024];
+            for (long left = to - from + 1; left > 0;)
             {
+                // A stopped site drops the connection.
+                if (!listener.IsListening)
+                    throw new IOException("The site stopped");
                 int read = source.Read(buffer, 0, (int)Math.Min(buffer.Length, left));
                 response.OutputStream.Write(buffer, 0, read);
                 left -= read;
