@@ -226,6 +226,20 @@ public class DvdTests : IDisposable
         Add(Site + "/watch?v=nothing");
         Convert(3, stop: l => l.Any(m => m.Contains(Text("DownloadFailedSeeFaq"))));
         Assert.Contains(messages, m => m.Contains(Text("DownloadFailedSeeFaq")));
+
+        // The site stops during a download: the no-connection line.
+        List.Nodes.Clear();
+        Add(Site + "/watch?v=one");
+        site.BytesPerSecond = 4000;
+        bool seen = false;
+        Convert(3, stop: l =>
+        {
+            if (l.Contains(Text("VideoDownloading")))
+                site.Dispose();
+            seen |= l.Contains(Text("NoConnection"));
+            return seen && l.Any(m => m.Contains(Text("DownloadFailedSeeFaq")));
+        });
+        Assert.True(seen);
     }
 
     [Fact]

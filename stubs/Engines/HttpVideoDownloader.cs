@@ -92,13 +92,18 @@ namespace AlnoZa.HttpVideoDownloader
             {
                 byte[] buffer = new byte[32 * 1024];
                 int read;
+                long received = 0;
                 while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     if (cancelled)
                         throw new OperationCanceledException();
                     target.Write(buffer, 0, read);
+                    received += read;
                     reportDone(read);
                 }
+                // A connection that ends early is a failed download.
+                if (!cancelled && response.ContentLength >= 0 && received < response.ContentLength)
+                    throw new IOException("The connection closed after " + received + " of " + response.ContentLength + " bytes");
             }
             if (cancelled)
                 throw new OperationCanceledException();
