@@ -54,13 +54,11 @@ namespace AlnoZa.VideoUtils
         public ConversionItem(string fileName, string name, ConversionInfo info, TrackSet tracks)
         {
             FileName = fileName;
-            Name = name;
             Info = info;
             TrackSet = tracks;
         }
 
         public string FileName { get; private set; }
-        public string Name { get; private set; }
         public ConversionInfo Info { get; private set; }
         public TrackSet TrackSet { get; private set; }
         public string OutFileName { get; set; }
