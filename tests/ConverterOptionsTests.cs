@@ -73,10 +73,12 @@ public class ConverterOptionsTests : IDisposable
     [Fact]
     public void LanguageSwitchChangesTheTextsAndIsRestored()
     {
+        AddAndSelect(Gui.Clip(dir, "a.mp4"));
         Gui.AcceptDialog(d => Gui.Get<ComboBox>(d, "comboLanguage").SelectedItem = "de");
         Gui.Call(main, "buttonOptions_Click", null, EventArgs.Empty);
         Assert.Equal("Hinzufügen...", Gui.Get<Button>(main, "buttonAdd").Text);
         Assert.Equal("Anhalten", Gui.Get<Button>(Gui.Get<FormProgress>(main, "workerForm"), "buttonStop").Text);
+        Assert.True(Gui.Get<Button>(main, "buttonConvert").Enabled);
         main.Close();
         main = ConverterStartTests.Start();
         Assert.Equal("Hinzufügen...", Gui.Get<Button>(main, "buttonAdd").Text);

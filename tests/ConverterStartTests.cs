@@ -60,6 +60,14 @@ public class ConverterStartTests : IDisposable
     }
 
     [Fact]
+    public void ButtonsForTheListStartDisabled()
+    {
+        main = Start();
+        foreach (string name in new[] { "buttonConvert", "buttonRemove", "buttonEdit", "buttonMove", "buttonMoveDown" })
+            Assert.False(Gui.Get<Button>(main, name).Enabled, name);
+    }
+
+    [Fact]
     public void BrokenUserProfileIsMovedAsideAndTheDefaultCopiedAgain()
     {
         Directory.CreateDirectory(Path.GetDirectoryName(UserProfile));

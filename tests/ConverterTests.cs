@@ -75,7 +75,7 @@ public class ConverterTests : IDisposable
         // Through the string lookup: the already-listed fragment and the not-opened entry.
         Assert.Contains(CommonDataText("FilesNotOpened"), message());
         Assert.Contains("4084", message());
-        Assert.Contains("4182", message());
+        Assert.Equal(2, message().Split(new[] { "4072" }, StringSplitOptions.None).Length - 1);
     }
 
     [Fact]
@@ -157,6 +157,19 @@ public class ConverterTests : IDisposable
         Assert.Equal("44644464", File.ReadAllText(saved));
     }
 
+    [Fact]
+    public void LoadListReportsFilesThatCannotBeOpenedAndGoesOn()
+    {
+        string a = Gui.Clip(dir, "a.mp4"), text = Path.Combine(dir, "notes.txt"), list = Path.Combine(dir, "list.dmv");
+        File.WriteAllText(text, "not media");
+        File.WriteAllLines(list, new[] { Path.Combine(dir, "missing.mp4"), text, a });
+        Func<string> message = null;
+        ChooseFiles(Gui.Get<OpenFileDialog>(main, "openFileDialog1"), new[] { list }, () => message = Gui.AcceptDialog());
+        Gui.Call(main, "menuLoadList_Click", null, EventArgs.Empty);
+        Assert.Equal(new[] { a }, Listed());
+        Assert.Contains(CommonDataText("FilesNotOpened"), message());
+    }
+
     // Converts the list; returns the lines of the progress window, read once the conversion is
     // over, then closes it.
     string[] Convert(Action<FormProgress> whileRunning = null)
@@ -211,13 +224,24 @@ public class ConverterTests : IDisposable
 
             Gui.Call(main, "buttonOpenOutputDir_Click", null, EventArgs.Empty);
             Gui.Until(() => File.ReadAllText(log).Contains(folder.Replace('\\', '/')), 5000);
-            Assert.Contains(folder.Replace('\\', '/'), File.ReadAllText(log).Replace('\\', '/'));
+            Assert.Contains(folder.Replace('\\', '/'), File.ReadAllText(log));
         }
         finally
         {
             AudioFilePlayer.PlayerCommand = "ffplay";
             FileUtils.FileManager = "xdg-open";
         }
+    }
+
+    [Fact]
+    public void ConvertingAgainToAnotherExtensionKeepsTheEarlierOutput()
+    {
+        main.AddFileToList(Gui.Clip(dir, "clip1.mp4"));
+        Gui.Get<AlnoZa.Controls.DoubleCombo>(main, "eDoubleCombo1").SelectedIndex = 2;
+        Convert();
+        Convert();
+        string folder = ((string)Gui.Call(main, "GetCurrentOutputFolderPath")).Replace('\\', '/');
+        Assert.True(File.Exists(Path.Combine(folder, "clip1.avi")) && File.Exists(Path.Combine(folder, "clip1 (1).avi")));
     }
 
     internal static string Probe(string file, string entries, string separator)

@@ -1241,6 +1241,11 @@ namespace FreeVideoToApp
 
 			SetOutputFileName(item);
 
+			// Forces the preset's extension, compared without case, so ".MP4" and ".mp4" count as
+			// equal.
+			if (Path.GetExtension(item.OutFileName).ToLower() != extension.ToLower())
+				item.OutFileName = Path.ChangeExtension(item.OutFileName, extension);
+
 			// Output names are kept unique against files already on disk and against names given
 			// earlier in this batch (addedNames, kept without extension). Without this,
 			// C:\a\clip.avi and D:\b\clip.mkv would map to the same output.
@@ -1253,11 +1258,6 @@ namespace FreeVideoToApp
 				item.OutFileName = Path.GetDirectoryName(item.OutFileName) + Strings.StringLookup.Get(3208) +
 					FileUtils.AppendIndexToFileName(name) + Path.GetExtension(item.OutFileName);
 			}
-
-			// Forces the preset's extension, compared without case, so ".MP4" and ".mp4" count as
-			// equal.
-			if (Path.GetExtension(item.OutFileName).ToLower() != extension.ToLower())
-				item.OutFileName = Path.ChangeExtension(item.OutFileName, extension);
 
 			return item;
 		}

@@ -68,7 +68,7 @@ namespace AlnoZa.AVConverter
         {
             probe = FFmpeg.Probe(directory, fileName);
             if (probe == null || !probe.Keys.Any(k => k.EndsWith(".codec_type")))
-                throw new MediaConvertionException("Cannot open " + fileName, VideoDefs.DVSConverterError.CANNOT_OPEN);
+                throw new FileAdditionException("Cannot open " + fileName, FileAdditionException.ErrorTypeEnum.CannotOpen);
         }
 
         public void Close()
@@ -178,7 +178,7 @@ namespace AlnoZa.AVConverter
 
         private void ReportProgress(bool total, double percent)
         {
-            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs((int)percent, new ProgressState(total, percent)));
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs((int)percent, new ProgressState(total, (int)percent)));
         }
 
         private void ConvertItem(ConversionItem item, int index)

@@ -80,7 +80,10 @@ namespace AlnoZa.AppFx
 
         private static void ApplyResources(ComponentResourceManager resources, Control control)
         {
+            // Enabled follows the window's state, not the language.
+            bool enabled = control.Enabled;
             resources.ApplyResources(control, control.Name);
+            control.Enabled = enabled;
             if (control.ContextMenuStrip != null)
                 foreach (ToolStripItem item in control.ContextMenuStrip.Items)
                     resources.ApplyResources(item, item.Name);

@@ -58,7 +58,8 @@ namespace AlnoZa.DialogForms
             {
                 if (e.CloseReason == CloseReason.UserClosing && !hiding)
                 {
-                    e.Cancel = true;
+                    // Once the task is done the window closes as its Close button does.
+                    e.Cancel = displayMode != ProgressDisplayMode.Completed;
                     Stop();
                 }
             };

@@ -16,7 +16,7 @@ namespace AlnoZa.PresetEditor
     /// </summary>
     public class PresetEditorForm : DialogBase, IPresetEditor
     {
-        private readonly ListBox list = new ListBox { Dock = DockStyle.Left, Width = 200 };
+        private readonly ListBox list = new ListBox { Dock = DockStyle.Left, Width = 200, FormattingEnabled = true };
         private readonly PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Fill, ToolbarVisible = false };
         private readonly Button buttonNew = new Button();
         private readonly Button buttonDelete = new Button();

@@ -34,7 +34,7 @@ namespace AlnoZa.Utils
 
         public static void OpenDirectory(string path)
         {
-            Process.Start(FileManager, "\"" + path + "\"");
+            Process.Start(FileManager, AVConverter.FFmpeg.PathArg(path));
         }
 
         /// <summary>

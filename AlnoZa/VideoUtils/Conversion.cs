@@ -73,7 +73,7 @@ namespace AlnoZa.VideoUtils
         }
 
         public bool IsTotal { get; private set; }
-        // Percent.
+        // Whole percents.
         public double Value { get; private set; }
     }
 
@@ -101,7 +101,8 @@ namespace AlnoZa.VideoUtils
     {
         public enum ErrorTypeEnum
         {
-            AlreadyExist
+            AlreadyExist,
+            CannotOpen
         }
 
         public FileAdditionException(string message, ErrorTypeEnum errorType) : base(message)

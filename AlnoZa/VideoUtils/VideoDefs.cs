@@ -10,7 +10,6 @@ namespace AlnoZa.VideoUtils
         public enum DVSConverterError
         {
             NO_ERROR,
-            CANNOT_OPEN,
             INVALID_PRESET,
             CONVERSION_FAILED
         }
