@@ -200,6 +200,17 @@ public class DvdTests : IDisposable
     }
 
     [Fact]
+    public void OverwritingADvdLeavesTheNewDvdAlone()
+    {
+        Add(Site + "/watch?v=one");
+        Convert(3, keep: true);
+        Convert(3, keep: true);
+        Assert.Contains(messages, m => m.Contains(FreeYouTubeToDVDConverter.StringResources.VIDEO_TSExists));
+        Assert.True(HasDvd());
+        Assert.Empty(Directory.GetFiles(Path.Combine(folder, "VIDEO_TS"), "VTS_02_*"));
+    }
+
+    [Fact]
     public void RetryIntoTheSameFolderReusesTheDownloads()
     {
         Add(Site + "/watch?v=one");

@@ -15,7 +15,7 @@ namespace AlnoZa.Utils
         public const string ProgramsPageUrl = "http://www.alnoza.com/";
         public const string FaqUrl = ProgramsPageUrl + "faq.html";
 
-        /// <summary>"FreeYouTubeToDVDConverter" gives "Free YouTube To DVD Converter".</summary>
+        /// <summary>"FreeYouTubeToDVDConverter" gives "Free You Tube To DVD Converter".</summary>
         public static string GetHumanName(string programName)
         {
             return System.Text.RegularExpressions.Regex.Replace(programName, "(?<=[a-z])(?=[A-Z])|(?<=[A-Z])(?=[A-Z][a-z])", " ");

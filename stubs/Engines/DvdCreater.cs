@@ -64,6 +64,9 @@ namespace AlnoZa.DVSDVDVideoCreater
                 }
                 string files = string.Join(" ", parts.Select(Engines.Tool.PathArg));
                 string titles = titlePerMovie ? string.Join(" ", parts.Select(p => "-t " + Engines.Tool.PathArg(p))) : "-t " + files;
+                // dvdauthor adds its titles to a DVD already in the folder; the new DVD stands alone.
+                if (Directory.Exists(Path.Combine(dvdFolder, "VIDEO_TS")))
+                    Directory.Delete(Path.Combine(dvdFolder, "VIDEO_TS"), true);
                 Run("dvdauthor", "-o " + Engines.Tool.PathArg(dvdFolder) + " " + titles, 90);
                 Run("dvdauthor", "-o " + Engines.Tool.PathArg(dvdFolder) + " -T", 99);
                 Report(100);

@@ -1,8 +1,8 @@
 namespace FreeVideoToApp.Strings
 {
     /// <summary>
-    /// Stand-in for the protection's string lookup (see ../shared/DESIGN.md): it gives the
-    /// number's own digits, and holds no text.
+    /// Stand-in for the protection's string lookup (see the README's "Stand-ins" section): it
+    /// gives the number's own digits, and holds no text.
     /// </summary>
     public static class StringLookup
     {

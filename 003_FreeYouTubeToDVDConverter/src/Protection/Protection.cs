@@ -1,4 +1,4 @@
-// Stand-ins for the protection's parts that this program calls (see ../shared/DESIGN.md).
+// Stand-ins for the protection's parts that this program calls (see the README's "Stand-ins" section).
 
 namespace b
 {
