@@ -86,16 +86,24 @@ public class ConverterTests : IDisposable
         Gui.Call(main, "fileList_DragDrop", FileList, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
         Assert.Equal(new[] { a }, Listed());
         Assert.Equal("00:00:02", FileList.Items[0].SubItems[1].Text);
+
+        // A file already listed or one that cannot be opened is left out, and the rest added.
+        string broken = Path.Combine(dir, "broken.mp4"), b = Gui.Clip(dir, "b.mp4");
+        File.WriteAllText(broken, "not a video");
+        data = new DataObject(DataFormats.FileDrop, new[] { a, broken, b });
+        Gui.Call(main, "fileList_DragDrop", FileList, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+        Assert.Equal(new[] { a, b }, Listed());
     }
 
     [Fact]
     public void FilesOnTheCommandLineAreConvertedAndTheProgramCloses()
     {
-        string a = Gui.Clip(dir, "a.mp4");
+        string a = Gui.Clip(dir, "a.mp4"), broken = Path.Combine(dir, "broken.mp4");
+        File.WriteAllText(broken, "not a video");
         main.Close();
         string program = new Uri(typeof(Main).Assembly.CodeBase).LocalPath;
         using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
-            System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName, "\"" + program + "\" \"" + a + "\"") { UseShellExecute = false }))
+            System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName, "\"" + program + "\" \"" + broken + "\" \"" + a + "\"") { UseShellExecute = false }))
         {
             Assert.True(process.WaitForExit(60000));
         }
@@ -310,10 +318,14 @@ public class ConverterTests : IDisposable
         AudioFilePlayer.PlayerCommand = Gui.Recorder(dir, log);
         try
         {
+            ToolStripMenuItem preview = Gui.Get<ToolStripMenuItem>(main, "menuPreview");
+            // On the empty list, Preview does nothing.
+            preview.PerformClick();
+            Assert.False(File.Exists(log));
+
             string audio = Gui.Clip(dir, "b.mp3"), video = Gui.Clip(dir, "a.mp4");
             main.AddFileToList(audio);
             main.AddFileToList(video);
-            ToolStripMenuItem preview = Gui.Get<ToolStripMenuItem>(main, "menuPreview");
             FileList.SelectedIndices.Clear();
             FileList.Items[0].Selected = true;
             preview.PerformClick();

@@ -211,6 +211,17 @@ public class DvdTests : IDisposable
     }
 
     [Fact]
+    public void TheDvdStaysWhenItsTemporaryFolderCannotBeMade()
+    {
+        // A file in the way of the temporary folder, whose name comes through the string lookup.
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "6102"), "");
+        Add(Site + "/watch?v=one");
+        Assert.Contains(Text("ConversionCompleteSuccessful"), Convert(3));
+        Assert.True(HasDvd());
+    }
+
+    [Fact]
     public void RetryIntoTheSameFolderReusesTheDownloads()
     {
         Add(Site + "/watch?v=one");

@@ -21,6 +21,7 @@ public class UploaderTests : IDisposable
         Service.MaxVideoSize = 1024 * 1024;
         Service.MaxVideoLength = 60;
         Service.ChunkDelay = TimeSpan.Zero;
+        Service.LoginCancelled = false;
         uploader = new Uploader(new PropsProvider(new RegistryPropsReader(@"Software\AlnoZa\UploaderTests")), new LogWriter(logText));
         uploader.Complete += (s, e) => Interlocked.Increment(ref completeCount);
     }
@@ -113,6 +114,12 @@ public class UploaderTests : IDisposable
         Assert.Equal(UploadResult.NotAuthenticated, uploader.Result);
         Assert.False(uploader.IsInProgress);
         Assert.Empty(Stored());
+
+        // A login that the user cancels returns without a session.
+        Service.LoginCancelled = true;
+        uploader.Login();
+        Assert.False(uploader.IsLoggedIn);
+        Assert.Throws<MemberAccessException>(() => uploader.Upload(file, "title", "desc", 1));
     }
 
     [Fact]
@@ -135,5 +142,30 @@ public class UploaderTests : IDisposable
             Assert.Equal(1, completeCount);
             Assert.Empty(Stored());
         }
+    }
+
+    [Fact]
+    public void CancelAsTheUploadFinishesReturns()
+    {
+        uploader.Login();
+        string file = MakeFile("clip.mp4", 1000);
+        // Holding the uploader's lock, as Cancel does, keeps the finished worker waiting to raise
+        // Complete when the cancel comes.
+        Thread cancel = new Thread(() =>
+        {
+            lock (uploader)
+            {
+                uploader.Upload(file, "title", "desc", 1);
+                while (Stored().Length == 0)
+                    Thread.Sleep(20);
+                Thread.Sleep(300);
+                uploader.Cancel();
+            }
+        }) { IsBackground = true };
+        cancel.Start();
+        Assert.True(cancel.Join(10000));
+        Assert.Equal(UploadResult.UploadCanceled, uploader.Result);
+        Assert.False(uploader.IsInProgress);
+        Assert.Equal(1, completeCount);
     }
 }

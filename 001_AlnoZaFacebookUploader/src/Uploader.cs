@@ -244,6 +244,10 @@ namespace AlnoZa.FacebookUploader
                 //--------------------
                 faceSession = null;
                 faceApi = null;
+                completeWait.Close();
+                cancelledWait.Close();
+                loginWait.Close();
+                logoutWait.Close();
                 //--------------------
                 GC.Collect();                
             }
@@ -420,11 +424,15 @@ namespace AlnoZa.FacebookUploader
             // Login always returns after the callback runs.
             loginWait.WaitOne();
 
-            // ThreadFunc checks against these limits, so Login must run before Upload.
-            limits = faceApi.Video.GetUploadLimits();
-            // Integer division truncates. For example, size 1048576 logs as 1024 Kb and length
-            // 1200 logs as 20 min.
-            log.Info(String.Format("Size/duration limits: {0} Kb / {1} min", limits.size/1024, limits.length/60));
+            // ThreadFunc checks against these limits, so Login must run before Upload. A login
+            // that returned no session leaves faceApi null, and Upload then refuses.
+            if (IsLoggedIn)
+            {
+                limits = faceApi.Video.GetUploadLimits();
+                // Integer division truncates. For example, size 1048576 logs as 1024 Kb and length
+                // 1200 logs as 20 min.
+                log.Info(String.Format("Size/duration limits: {0} Kb / {1} min", limits.size/1024, limits.length/60));
+            }
             log.Trace("=> Uploader.Login");
         }
         #endregion
@@ -487,13 +495,13 @@ namespace AlnoZa.FacebookUploader
                     // release the wait early.
                     cancelledWait.Reset();
                     
-                    // Abort raises ThreadAbortException inside ThreadFunc. The WaitOne below
-                    // returns only once that catch handler has set cancelledWait.
+                    // Abort raises ThreadAbortException inside ThreadFunc, which may be past its
+                    // catch handler (waiting for this lock, say), so the wait is for the thread to end.
                     uploadThread.Abort();
 
                     
                     // Ждем завершения отмены...
-                    cancelledWait.WaitOne();
+                    uploadThread.Join();
 
                     this.result = Utils.WebRelatedTypes.UploadResult.UploadCanceled;
                     this.videoLink = null;

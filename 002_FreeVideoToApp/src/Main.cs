@@ -224,18 +224,18 @@ namespace FreeVideoToApp
 				// the app closes when it completes.
 				isCommandLineProcessing = (commandLineArgs.Count > 0);
 
-				try
+				foreach (string s in commandLineArgs)
 				{
-					foreach (string s in commandLineArgs)
+					if (File.Exists(s))
 					{
-						if (File.Exists(s))
+						try
 						{
 							AddFileToList(s);
 						}
+						catch
+						{
+						}
 					}
-				}
-				catch
-				{
 				}
 
 				if (fileList.Items.Count > 0)
@@ -364,20 +364,23 @@ namespace FreeVideoToApp
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private IPresetEditor GetPresetEditor()
 		{
-			// Unlike the other getters, this one runs in full on each call, and presetsProps is
-			// replaced by a new provider each time.
-			presetEditor = propman.GetCodeObject(PresetEditor_PN) as IPresetEditor;
-			if (presetEditor != null)
+			// The editor, its handlers and the tooltip are made once, while presetsProps is
+			// replaced by a new provider on each call.
+			if (presetEditor == null)
 			{
-				systemThemeChangedEvent += new LocalizableForm.SystemThemeChangedHandler(((ILocalizable)presetEditor).OnSystemThemeChanged);
+				presetEditor = propman.GetCodeObject(PresetEditor_PN) as IPresetEditor;
+				if (presetEditor != null)
+				{
+					systemThemeChangedEvent += new LocalizableForm.SystemThemeChangedHandler(((ILocalizable)presetEditor).OnSystemThemeChanged);
 
-				locMgr.Add((ILocalizable)presetEditor);
-				presetEditor.SetIcon(this.Icon);
+					locMgr.Add((ILocalizable)presetEditor);
+					presetEditor.SetIcon(this.Icon);
+				}
+
+				tip = new ToolTip(components);
 			}
 
 			presetsProps = new PropsProvider(new RegistryPropsReader(appRegKey));
-
-			tip = new ToolTip(components);
 
 			return presetEditor;
 		}
@@ -1914,8 +1917,17 @@ namespace FreeVideoToApp
 				// Accepts a file if its lower-case extension appears anywhere in the open dialog's
 				// filter text. A name without an extension gives an empty string, which Contains
 				// accepts.
+				// A file that is already listed or cannot be opened is left out.
 				if (openFileDialog.Filter.Contains(Path.GetExtension(fileName).ToLower()))
-					AddFileToList(fileName);
+				{
+					try
+					{
+						AddFileToList(fileName);
+					}
+					catch (FileAdditionException)
+					{
+					}
+				}
 			}
 
 			if (fileList.Items.Count > 0)
@@ -2180,6 +2192,9 @@ namespace FreeVideoToApp
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void menuPreview_Click(object sender, EventArgs e)
 		{
+			if (fileList.SelectedIndices.Count == 0)
+				return;
+
 			string fileName = fileList.Items[fileList.SelectedIndices[0]].Text;
 			bool isAudio = !VideoDefs.IsVideoFormat(fileName);
 
@@ -2805,7 +2820,11 @@ namespace FreeVideoToApp
 					mainForm.eDoubleCombo1.OnSystemThemeChanged(mainForm.visualStylesEnabled);
 				}
 
-				float dpix = mainForm.CreateGraphics().DpiX;
+				float dpix;
+				using (Graphics graphics = mainForm.CreateGraphics())
+				{
+					dpix = graphics.DpiX;
+				}
 
 				AdjustLayout(dpix);
 

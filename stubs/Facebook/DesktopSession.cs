@@ -1,5 +1,6 @@
 // Stand-in for the Facebook developer toolkit's desktop session and the sign-in service behind
-// it: any application key is accepted, and login and logout complete at once.
+// it: any application key is accepted, and login and logout complete at once. A cancelled login
+// (Service.LoginCancelled) returns no session.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -27,7 +28,7 @@ namespace Facebook.Session
 
         public void Login()
         {
-            SessionSecret = Guid.NewGuid().ToString("N");
+            SessionSecret = Rest.Service.LoginCancelled ? null : Guid.NewGuid().ToString("N");
             SessionExpires = true;
             ExpiryTime = DateTime.Now.Add(Rest.Service.SessionLifetime);
             LoginCompleted?.Invoke(this, new AsyncCompletedEventArgs(null, false, null));

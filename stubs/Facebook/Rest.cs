@@ -20,6 +20,8 @@ namespace Facebook.Rest
         public static TimeSpan SessionLifetime = TimeSpan.FromHours(24);
         // Pause after each 64 KB written, to stand for the time a real network takes.
         public static TimeSpan ChunkDelay = TimeSpan.Zero;
+        // Stands for the user closing the login window: the login returns no session.
+        public static bool LoginCancelled;
 
         internal static string Store(DesktopSession session, FileInfo file)
         {

@@ -77,6 +77,8 @@ namespace YouTubeDvdConverter
 
     private bool noConversionNeeded;
 
+    private bool conversionFailed;
+
     private bool keepDownloadedFiles;
 
     private bool hideOnSuccess;
@@ -690,9 +692,11 @@ namespace YouTubeDvdConverter
       Application.DoEvents();
       try
       {
+        this.conversionFailed = false;
         this.converter.Save(this.tempOutputFile);
-        // The first tick is immediate, then one every 100 ms, to poll the converter's progress.
-        this.convertTimer.Change(0, 100);
+        // The first tick is immediate, and each tick that finds the conversion running sets the
+        // next 100 ms later, so two ticks never run at once.
+        this.convertTimer.Change(0, Timeout.Infinite);
       }
       catch (Exception)
       {
@@ -704,9 +708,9 @@ namespace YouTubeDvdConverter
         return false;
       }
       // The conversion runs asynchronously. This thread blocks here until OnConvertTimer sees the
-      // finish signal, then checks whether a cancel arrived meanwhile.
+      // finish signal, then checks whether a cancel arrived meanwhile or the result was not moved.
       this.conversionFinished.WaitOne();
-      if (this.cancelRequested)
+      if (this.cancelRequested || this.conversionFailed)
       {
         return false;
       }
@@ -739,10 +743,9 @@ namespace YouTubeDvdConverter
         }
         catch (Exception)
         {
-          throw;
+          this.conversionFailed = true;
         }
-        // This releases the WaitOne in ConvertVideo. If the move throws, the handle is never set
-        // and that wait does not return.
+        // This releases the WaitOne in ConvertVideo, also when the move failed.
         this.conversionFinished.Set();
         return;
       }
@@ -752,6 +755,7 @@ namespace YouTubeDvdConverter
       // video's share.
       int percentProgress = (int)((double)(this.processedIndex * 100) / (double)this.videosCount + 100.0 / ((double)this.videosCount * 2.0) + this.converter.GetTimeProcessed() * 100.0 / (this.converter.Duration * (double)this.videosCount * 2.0));
       this.worker.ReportProgress(percentProgress);
+      this.convertTimer.Change(100, Timeout.Infinite);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -780,6 +784,7 @@ namespace YouTubeDvdConverter
       {
         this.successful = false;
         this.resultMessage = CommonData.ConversionError;
+        return;
       }
       this.SaveDvd();
     }
@@ -819,8 +824,11 @@ namespace YouTubeDvdConverter
       try
       {
         // Deleting the temporary directory is best effort. In the fallback case it is the DVD
-        // folder itself.
-        Directory.Delete(text, true);
+        // folder itself, which holds the new DVD and stays.
+        if (text != this.dvdFolder)
+        {
+          Directory.Delete(text, true);
+        }
       }
       catch (Exception)
       {
@@ -1013,6 +1021,7 @@ namespace YouTubeDvdConverter
           process.StartInfo.FileName = value;
           process.StartInfo.Arguments = arg;
           process.Start();
+          process.Dispose();
           this.HideProgress();
         }
       }
