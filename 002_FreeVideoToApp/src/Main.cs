@@ -1917,7 +1917,6 @@ namespace FreeVideoToApp
 				// Accepts a file if its lower-case extension appears anywhere in the open dialog's
 				// filter text. A name without an extension gives an empty string, which Contains
 				// accepts.
-				// A file that is already listed or cannot be opened is left out.
 				if (openFileDialog.Filter.Contains(Path.GetExtension(fileName).ToLower()))
 				{
 					try
@@ -1926,6 +1925,7 @@ namespace FreeVideoToApp
 					}
 					catch (FileAdditionException)
 					{
+						// Already listed or not opened: left out, and the rest are added.
 					}
 				}
 			}
