@@ -491,8 +491,8 @@ namespace AlnoZa.FacebookUploader
                 
                 if (IsInProgress)
                 {
-                    // Reset before aborting, so a signal left over from an earlier cancel cannot
-                    // release the wait early.
+                    // Reset before aborting, so cancelledWait, which the abort handler sets, tells
+                    // of this cancel alone; Cancel itself waits for the thread below.
                     cancelledWait.Reset();
                     
                     // Abort raises ThreadAbortException inside ThreadFunc, which may be past its
