@@ -76,8 +76,8 @@ namespace FreeYouTubeToDVDConverter
 
             buttonAdd.Click += (s, e) => AddLink();
             buttonRemove.Click += (s, e) => { if (list.SelectedNode != null) list.SelectedNode.Remove(); };
-            buttonUp.Click += (s, e) => Move(-1);
-            buttonDown.Click += (s, e) => Move(1);
+            buttonUp.Click += (s, e) => MoveSelected(-1);
+            buttonDown.Click += (s, e) => MoveSelected(1);
             buttonBrowse.Click += (s, e) => { if (folderDialog.ShowDialog(this) == DialogResult.OK) boxFolder.Text = folderDialog.SelectedPath; };
             buttonConvert.Click += (s, e) => Convert();
             list.AfterCheck += (s, e) => ((DownloadingInfo)e.Node.Tag).IsChecked = e.Node.Checked;
@@ -122,7 +122,7 @@ namespace FreeYouTubeToDVDConverter
             boxLink.Clear();
         }
 
-        private void Move(int step)
+        private void MoveSelected(int step)
         {
             TreeNode node = list.SelectedNode;
             if (node == null || node.Parent != null || node.Index + step < 0 || node.Index + step >= list.Nodes.Count)
@@ -145,7 +145,7 @@ namespace FreeYouTubeToDVDConverter
                 return;
             Directory.CreateDirectory(folder);
             progress.DisplayMode = count > 1 ? AlnoZa.AppFxApi.ProgressDisplayMode.ProgressDetailed : AlnoZa.AppFxApi.ProgressDisplayMode.ProgressSimple;
-            downloader.Start(progress, new ML3GbDAt2XTl6ghhix.qpgJMvY65siQJLQfE9
+            downloader.Start(progress, new DownloaderSettings
             {
                 DownloadingInfos = infos,
                 VideosCount = count,

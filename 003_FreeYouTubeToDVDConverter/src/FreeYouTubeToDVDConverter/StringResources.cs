@@ -76,7 +76,7 @@ namespace FreeYouTubeToDVDConverter  {
         public static string DVDVideoCreation {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                return ResourceManager.GetString(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5264), resourceCulture);
+                return ResourceManager.GetString(Strings.StringLookup.Get(5264), resourceCulture);
             }
         }
         
@@ -85,28 +85,28 @@ namespace FreeYouTubeToDVDConverter  {
             get {
                 // GetString returns null when the key is absent for the culture and all fallback
                 // cultures.
-                return ResourceManager.GetString(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5300), resourceCulture);
+                return ResourceManager.GetString(Strings.StringLookup.Get(5300), resourceCulture);
             }
         }
         
         public static string SomeURLsNotOpen {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                return ResourceManager.GetString(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5338), resourceCulture);
+                return ResourceManager.GetString(Strings.StringLookup.Get(5338), resourceCulture);
             }
         }
         
         public static string TurnOffProxy {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                return ResourceManager.GetString(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5372), resourceCulture);
+                return ResourceManager.GetString(Strings.StringLookup.Get(5372), resourceCulture);
             }
         }
         
         public static string VIDEO_TSExists {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                return ResourceManager.GetString(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5400), resourceCulture);
+                return ResourceManager.GetString(Strings.StringLookup.Get(5400), resourceCulture);
             }
         }
     }

@@ -17,7 +17,7 @@ namespace Launcher {
             try {
                 // A failure to load or show the splash picture is swallowed, so startup goes on
                 // without a splash and _splash stays null.
-                _splash = AlnoZa.Utils.Splash.ShowSplash(_programName, new System.Drawing.Bitmap(typeof(FreeYouTubeToDVDConverter.Main).Assembly.GetManifestResourceStream(_programName + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5040))));
+                _splash = AlnoZa.Utils.Splash.ShowSplash(_programName, new System.Drawing.Bitmap(typeof(FreeYouTubeToDVDConverter.Main).Assembly.GetManifestResourceStream(_programName + Strings.StringLookup.Get(5040))));
             }
             catch {
             }

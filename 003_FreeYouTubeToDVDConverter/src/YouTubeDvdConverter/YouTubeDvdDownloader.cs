@@ -25,7 +25,6 @@ namespace YouTubeDvdConverter
   using VideoType = AlnoZa.YoutubeUtils.YouTubeFunctions.VideoType;
   using YouTubeProgramType = AlnoZa.YoutubeUtils.YouTubeFunctions.YouTubeProgramType;
   using YouTubeResult = AlnoZa.YoutubeUtils.YouTubeFunctions.YouTubeResult;
-  using ML3GbDAt2XTl6ghhix;
 
   internal class YouTubeDvdDownloader
   {
@@ -129,7 +128,7 @@ namespace YouTubeDvdConverter
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnWorkerDoWork(object sender, DoWorkEventArgs e)
     {
-      ML3GbDAt2XTl6ghhix.qpgJMvY65siQJLQfE9 settings = (ML3GbDAt2XTl6ghhix.qpgJMvY65siQJLQfE9)e.Argument;
+      DownloaderSettings settings = (DownloaderSettings)e.Argument;
       this.downloadingInfos = settings.DownloadingInfos;
       this.videosCount = settings.VideosCount;
       this.qualityIndex = settings.QualityIndex;
@@ -173,7 +172,7 @@ namespace YouTubeDvdConverter
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public int Start(IProgressDlg progressDlg, ML3GbDAt2XTl6ghhix.qpgJMvY65siQJLQfE9 settings)
+    public int Start(IProgressDlg progressDlg, DownloaderSettings settings)
     {
       this.progressDlg = progressDlg;
       // Both indexes are pre-incremented before use, so -1 makes the first item and the first
@@ -227,7 +226,7 @@ namespace YouTubeDvdConverter
           }
           else
           {
-            this.worker.ReportProgress(-1, new ProcessingString(info.Title, FreeYouTubeToDVDConverter.Properties.Resources.videoFolder, b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5450), SystemColors.WindowText));
+            this.worker.ReportProgress(-1, new ProcessingString(info.Title, FreeYouTubeToDVDConverter.Properties.Resources.videoFolder, Strings.StringLookup.Get(5450), SystemColors.WindowText));
             this.DownloadNextPlaylistVideo(info);
           }
         }
@@ -238,7 +237,7 @@ namespace YouTubeDvdConverter
       }
       catch (Exception ex)
       {
-        this.logWriter.Error(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5484) + ex.Message);
+        this.logWriter.Error(Strings.StringLookup.Get(5484) + ex.Message);
         throw;
       }
     }
@@ -254,7 +253,7 @@ namespace YouTubeDvdConverter
         DownloadingInfo downloadingInfo = playlist.childs[playlist.DownloadingIndex];
         if (downloadingInfo.IsChecked)
         {
-          this.worker.ReportProgress(-1, new ProcessingString(downloadingInfo.Title, FreeYouTubeToDVDConverter.Properties.Resources.movieCurrent, b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5548), this.progressDlg.GetColor(ProgressColorKind.Current), 1));
+          this.worker.ReportProgress(-1, new ProcessingString(downloadingInfo.Title, FreeYouTubeToDVDConverter.Properties.Resources.movieCurrent, Strings.StringLookup.Get(5548), this.progressDlg.GetColor(ProgressColorKind.Current), 1));
           this.worker.ReportProgress(-1, new ProcessingString(CommonData.VideoDownloading, this.progressDlg.GetColor(ProgressColorKind.Current), true));
           this.ProcessVideo(downloadingInfo);
         }
@@ -265,7 +264,7 @@ namespace YouTubeDvdConverter
       }
       catch (Exception ex)
       {
-        this.logWriter.Error(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5584) + ex.Message + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5672) + ex.StackTrace);
+        this.logWriter.Error(Strings.StringLookup.Get(5584) + ex.Message + Strings.StringLookup.Get(5672) + ex.StackTrace);
         throw;
       }
     }
@@ -290,7 +289,7 @@ namespace YouTubeDvdConverter
       }
       catch (Exception ex)
       {
-        this.logWriter.Error(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5698) + ex.Message + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5820) + ex.StackTrace);
+        this.logWriter.Error(Strings.StringLookup.Get(5698) + ex.Message + Strings.StringLookup.Get(5820) + ex.StackTrace);
         throw;
       }
     }
@@ -298,7 +297,7 @@ namespace YouTubeDvdConverter
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void DownloadSingleVideo(DownloadingInfo info)
     {
-      this.worker.ReportProgress(-1, new ProcessingString(info.Title, FreeYouTubeToDVDConverter.Properties.Resources.movieCurrent, b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5846), this.progressDlg.GetColor(ProgressColorKind.Current)));
+      this.worker.ReportProgress(-1, new ProcessingString(info.Title, FreeYouTubeToDVDConverter.Properties.Resources.movieCurrent, Strings.StringLookup.Get(5846), this.progressDlg.GetColor(ProgressColorKind.Current)));
       this.worker.ReportProgress(-1, new ProcessingString(CommonData.VideoDownloading, this.progressDlg.GetColor(ProgressColorKind.Current), true));
       this.ProcessVideo(info);
     }
@@ -398,7 +397,7 @@ namespace YouTubeDvdConverter
       DownloadingInfo downloadingInfo = this.downloadingInfos[this.currentIndex];
       Color color = (failed ? this.progressDlg.GetColor(ProgressColorKind.Error) : SystemColors.WindowText);
       Image image = (failed ? FreeYouTubeToDVDConverter.Properties.Resources.movieError : FreeYouTubeToDVDConverter.Properties.Resources.movieSuccess);
-      string text2 = (failed ? b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5918) : b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5882));
+      string text2 = (failed ? Strings.StringLookup.Get(5918) : Strings.StringLookup.Get(5882));
       if (downloadingInfo.IsPlaylist)
       {
         // In a playlist the row shown is the child that was just processed, indented one level.
@@ -437,14 +436,14 @@ namespace YouTubeDvdConverter
         case 1:
         case 2:
         case 3:
-          return b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5950);
+          return Strings.StringLookup.Get(5950);
         case 4:
         case 5:
-          return b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5962);
+          return Strings.StringLookup.Get(5962);
         case 6:
         case 7:
         case 8:
-          return b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5974);
+          return Strings.StringLookup.Get(5974);
         default:
           break;
       }
@@ -567,10 +566,10 @@ namespace YouTubeDvdConverter
           text = YouTubeFunctions.FolderNameByPlaylistName(info, text, out folderResult);
           if (folderResult != FolderByPlaylistResult.NoErrors || string.IsNullOrEmpty(text))
           {
-            MessageBox.Show(CommonData.CreateFileErrorPartOne + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5986) + text + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5994) + CommonData.CreateFileErrorPartTwo, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            MessageBox.Show(CommonData.CreateFileErrorPartOne + Strings.StringLookup.Get(5986) + text + Strings.StringLookup.Get(5994) + CommonData.CreateFileErrorPartTwo, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             this.worker.ReportProgress(-1);
             this.worker.ReportProgress(-1);
-            this.worker.ReportProgress(-1, new ProcessingString(info.Title, FreeYouTubeToDVDConverter.Properties.Resources.movieError, b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6002), this.progressDlg.GetColor(ProgressColorKind.Error), 1));
+            this.worker.ReportProgress(-1, new ProcessingString(info.Title, FreeYouTubeToDVDConverter.Properties.Resources.movieError, Strings.StringLookup.Get(6002), this.progressDlg.GetColor(ProgressColorKind.Error), 1));
             this.worker.ReportProgress(-1, new ProcessingString(CommonData.ProcessStopped, this.progressDlg.GetColor(ProgressColorKind.Error)));
             youTubeResult = YouTubeResult.CannotSaveFile;
             return youTubeResult;
@@ -583,7 +582,7 @@ namespace YouTubeDvdConverter
         this.outputFile = YouTubeFunctions.MakeOutputName(name, text, this.GetOutputExtension());
         // The conversion writes to a separately named file, so the downloaded source is not
         // overwritten while it is still being read.
-        this.tempOutputFile = YouTubeFunctions.MakeOutputName(FileUtils.MakeSafeName(info.Title + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6034)), text, this.GetOutputExtension());
+        this.tempOutputFile = YouTubeFunctions.MakeOutputName(FileUtils.MakeSafeName(info.Title + Strings.StringLookup.Get(6034)), text, this.GetOutputExtension());
         VideoType videoType = this.GetVideoType();
         this.downloader.EnableMT = (this.multiThreaded ? 1 : 0);
         youTubeResult2 = YouTubeFunctions.YouTubeOpen(info.URL, this.downloader, videoType, out errorText, YouTubeProgramType.Downloader, out this.sourceVideoType);
@@ -619,7 +618,7 @@ namespace YouTubeDvdConverter
               {
                 this.worker.ReportProgress(-1);
                 this.worker.ReportProgress(-1);
-                MessageBox.Show(CommonData.CreateFileErrorPartOne + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6058) + this.outputFile + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6066) + CommonData.CreateFileErrorPartTwo, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                MessageBox.Show(CommonData.CreateFileErrorPartOne + Strings.StringLookup.Get(6058) + this.outputFile + Strings.StringLookup.Get(6066) + CommonData.CreateFileErrorPartTwo, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 this.worker.ReportProgress(-1, new ProcessingString(CommonData.ProcessStopped, this.progressDlg.GetColor(ProgressColorKind.Error)));
               }
               youTubeResult = YouTubeResult.UnknownError;
@@ -702,7 +701,7 @@ namespace YouTubeDvdConverter
       {
         this.worker.ReportProgress(-1);
         this.worker.ReportProgress(-1);
-        this.worker.ReportProgress(-1, new ProcessingString(CommonData.ConversionError + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6074) + CommonData.ProcessStopped, FreeYouTubeToDVDConverter.Properties.Resources.Error, b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6080), this.progressDlg.GetColor(ProgressColorKind.Error)));
+        this.worker.ReportProgress(-1, new ProcessingString(CommonData.ConversionError + Strings.StringLookup.Get(6074) + CommonData.ProcessStopped, FreeYouTubeToDVDConverter.Properties.Resources.Error, Strings.StringLookup.Get(6080), this.progressDlg.GetColor(ProgressColorKind.Error)));
         this.successful = false;
         this.resultMessage = this.faqErrorMessage;
         return false;
@@ -795,7 +794,7 @@ namespace YouTubeDvdConverter
       this.worker.ReportProgress(-1, new ProcessingString(""));
       this.worker.ReportProgress(-1, new ProcessingString(this.dvdFolder, this.progressDlg.GetColor(ProgressColorKind.Current)));
       this.worker.ReportProgress(-1, new ProcessingString(FreeYouTubeToDVDConverter.StringResources.DVDVideoCreation, this.progressDlg.GetColor(ProgressColorKind.Current), true));
-      string text = Path.Combine(this.dvdFolder, b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6102));
+      string text = Path.Combine(this.dvdFolder, Strings.StringLookup.Get(6102));
       try
       {
         Directory.CreateDirectory(text);
@@ -931,7 +930,7 @@ namespace YouTubeDvdConverter
       if (success)
       {
         AlnoZa.Utils.Functions.PlayFinishSound(AlnoZa.Utils.Functions.FinishSound.Success);
-        this.progressDlg.AddProcessString(new ProcessingString(message, FreeYouTubeToDVDConverter.Properties.Resources.Success, b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6138), this.progressDlg.GetColor(ProgressColorKind.Success)));
+        this.progressDlg.AddProcessString(new ProcessingString(message, FreeYouTubeToDVDConverter.Properties.Resources.Success, Strings.StringLookup.Get(6138), this.progressDlg.GetColor(ProgressColorKind.Success)));
       }
       else
       {
@@ -945,7 +944,7 @@ namespace YouTubeDvdConverter
           YouTubeFunctions.ShowFaq(2, message);
           return;
         }
-        this.progressDlg.AddProcessString(new ProcessingString(message, FreeYouTubeToDVDConverter.Properties.Resources.Error, b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6164), this.progressDlg.GetColor(ProgressColorKind.Error)));
+        this.progressDlg.AddProcessString(new ProcessingString(message, FreeYouTubeToDVDConverter.Properties.Resources.Error, Strings.StringLookup.Get(6164), this.progressDlg.GetColor(ProgressColorKind.Error)));
         return;
       }
       this.progressDlg.DisplayMode = ProgressDisplayMode.Completed;
@@ -1005,17 +1004,17 @@ namespace YouTubeDvdConverter
         }
         catch (Exception)
         {
-          this.logWriter.Error(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6186));
+          this.logWriter.Error(Strings.StringLookup.Get(6186));
           return;
         }
         // If the registered burner path is missing, nothing is started and the progress dialog
         // stays open.
         if (File.Exists(value))
         {
-          string arg = b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6290) + this.dvdFolder + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6296) + b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6302);
+          string arg = Strings.StringLookup.Get(6290) + this.dvdFolder + Strings.StringLookup.Get(6296) + Strings.StringLookup.Get(6302);
           if (this.burnerMode == 1)
           {
-            arg += b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(6328);
+            arg += Strings.StringLookup.Get(6328);
           }
           Process process = new Process();
           process.StartInfo.FileName = value;

@@ -68,7 +68,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5066), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5066), resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -80,7 +80,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5078), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5078), resourceCulture);
                 return ((System.Drawing.Icon)(obj));
             }
         }
@@ -92,7 +92,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5092), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5092), resourceCulture);
                 return ((System.Drawing.Icon)(obj));
             }
         }
@@ -104,7 +104,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5112), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5112), resourceCulture);
                 return ((System.Drawing.Icon)(obj));
             }
         }
@@ -116,7 +116,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5132), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5132), resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -128,7 +128,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5160), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5160), resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -140,7 +140,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5184), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5184), resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -152,7 +152,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5212), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5212), resourceCulture);
                 return ((System.Drawing.Icon)(obj));
             }
         }
@@ -164,7 +164,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5230), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5230), resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -176,7 +176,7 @@ namespace FreeYouTubeToDVDConverter.Properties {
             [MethodImpl(MethodImplOptions.NoInlining)]
 
             get {
-                object obj = ResourceManager.GetObject(b.bZ6Q5FVH1jKBNddCaw.sftHVYyfb(5238), resourceCulture);
+                object obj = ResourceManager.GetObject(Strings.StringLookup.Get(5238), resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
