@@ -308,8 +308,8 @@ namespace YouTubeDvdConverter
       // processedIndex counts every video attempted, including failures. Progress percentages are
       // computed from it and videosCount.
       this.processedIndex++;
-      string text;
-      YouTubeResult youTubeResult = this.DownloadVideo(info, out text);
+      string errorText;
+      YouTubeResult youTubeResult = this.DownloadVideo(info, out errorText);
       switch (youTubeResult)
       {
         case YouTubeResult.NoErrors:
@@ -335,7 +335,7 @@ namespace YouTubeDvdConverter
         case YouTubeResult.NoLink:
         case YouTubeResult.NoVideoErrorBox:
         case YouTubeResult.SiteNotSupported:
-          this.ReportVideoResult(true, youTubeResult, text);
+          this.ReportVideoResult(true, youTubeResult, errorText);
           return;
         case YouTubeResult.CannotSaveFile:
         case YouTubeResult.UnknownError:
@@ -366,27 +366,27 @@ namespace YouTubeDvdConverter
     private void ReportVideoResult(bool failed, YouTubeResult result, string errorText)
     {
       // Overall percentage after this video. For example, processedIndex 2 of 4 videos gives 75.
-      this.worker.ReportProgress((int)((float)((this.processedIndex + 1) * 100) / (float)this.videosCount));
-      string text = string.Empty;
+      this.worker.ReportProgress((int)((float)((this.processedIndex + 1) * 100) / this.videosCount));
+      string message = string.Empty;
       if (failed)
       {
         this.failedCount++;
         switch (result)
         {
           case YouTubeResult.NoVideo:
-            text = CommonData.LinkNotContainVideo;
+            message = CommonData.LinkNotContainVideo;
             break;
           case YouTubeResult.NoLink:
-            text = string.Empty;
+            message = string.Empty;
             break;
           case YouTubeResult.NoVideoErrorBox:
-            text = (string.IsNullOrEmpty(errorText) ? CommonData.NoVideoData : errorText);
+            message = (string.IsNullOrEmpty(errorText) ? CommonData.NoVideoData : errorText);
             break;
           case YouTubeResult.SiteNotSupported:
-            text = CommonData.NotYouTubeLink;
+            message = CommonData.NotYouTubeLink;
             break;
           case YouTubeResult.UnknownError:
-            text = string.Empty;
+            message = string.Empty;
             break;
         }
       }
@@ -397,32 +397,32 @@ namespace YouTubeDvdConverter
       DownloadingInfo downloadingInfo = this.downloadingInfos[this.currentIndex];
       Color color = (failed ? this.progressDlg.GetColor(ProgressColorKind.Error) : SystemColors.WindowText);
       Image image = (failed ? FreeYouTubeToDVDConverter.Properties.Resources.movieError : FreeYouTubeToDVDConverter.Properties.Resources.movieSuccess);
-      string text2 = (failed ? Strings.StringLookup.Get(5918) : Strings.StringLookup.Get(5882));
+      string imageKey = (failed ? Strings.StringLookup.Get(5918) : Strings.StringLookup.Get(5882));
       if (downloadingInfo.IsPlaylist)
       {
         // In a playlist the row shown is the child that was just processed, indented one level.
-        this.worker.ReportProgress(-1, new ProcessingString(downloadingInfo.childs[downloadingInfo.DownloadingIndex].Title, image, text2, color, 1));
-        if (!string.IsNullOrEmpty(text))
+        this.worker.ReportProgress(-1, new ProcessingString(downloadingInfo.childs[downloadingInfo.DownloadingIndex].Title, image, imageKey, color, 1));
+        if (!string.IsNullOrEmpty(message))
         {
-          MessageBox.Show(text, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+          MessageBox.Show(message, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
         this.ContinuePlaylist(downloadingInfo);
         return;
       }
       if (this.currentIndex < this.downloadingInfos.Count - 1)
       {
-        this.worker.ReportProgress(-1, new ProcessingString(downloadingInfo.Title, image, text2, color));
-        if (!string.IsNullOrEmpty(text))
+        this.worker.ReportProgress(-1, new ProcessingString(downloadingInfo.Title, image, imageKey, color));
+        if (!string.IsNullOrEmpty(message))
         {
-          MessageBox.Show(text, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+          MessageBox.Show(message, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
         this.DownloadNext();
         return;
       }
-      this.worker.ReportProgress(-1, new ProcessingString(downloadingInfo.Title, image, text2, color));
-      if (!string.IsNullOrEmpty(text))
+      this.worker.ReportProgress(-1, new ProcessingString(downloadingInfo.Title, image, imageKey, color));
+      if (!string.IsNullOrEmpty(message))
       {
-        MessageBox.Show(text, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+        MessageBox.Show(message, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
       }
       this.CreateDvd();
     }
@@ -503,18 +503,19 @@ namespace YouTubeDvdConverter
       // the total length.
       if (this.downloader.Size != 0L)
       {
-        double num = (double)(this.processedIndex * 100) / (double)this.videosCount;
+        double donePercent = (double)(this.processedIndex * 100) / this.videosCount;
         // Download progress is scaled to this video's share of the bar. With 4 videos,
-        // processedIndex 2 and half the bytes done, num is 50 and num2 is 12.5. When a conversion
-        // follows, num2 is halved so the download fills only the first half of the share.
-        double num2 = (double)bytesDone / ((double)this.downloader.Size * (double)this.videosCount) * 100.0;
+        // processedIndex 2 and half the bytes done, donePercent is 50 and downloadPercent is 12.5.
+        // When a conversion follows, downloadPercent is halved so the download fills only the first
+        // half of the share.
+        double downloadPercent = (double)bytesDone / ((double)this.downloader.Size * this.videosCount) * 100.0;
         if (!this.NeedsConversion() && this.noConversionNeeded)
         {
-          this.worker.ReportProgress((int)(num + num2));
+          this.worker.ReportProgress((int)(donePercent + downloadPercent));
         }
         else
         {
-          this.worker.ReportProgress((int)(num + num2 / 2.0));
+          this.worker.ReportProgress((int)(donePercent + downloadPercent / 2.0));
         }
       }
       // DoEvents runs on both sides of the cancel check so the flag can be seen, and the callback
@@ -555,44 +556,43 @@ namespace YouTubeDvdConverter
     private YouTubeResult DownloadVideo(DownloadingInfo info, out string errorText)
     {
       errorText = string.Empty;
-      YouTubeResult youTubeResult = YouTubeResult.NoErrors;
-      YouTubeResult youTubeResult2 = YouTubeResult.NoErrors;
+      YouTubeResult saveResult = YouTubeResult.NoErrors;
+      YouTubeResult openResult = YouTubeResult.NoErrors;
       if (!this.TryUseDownloadedFile(info))
       {
-        string text = this.outputFolder;
+        string folder = this.outputFolder;
         if (info.IsVideoFromPlaylist)
         {
           FolderByPlaylistResult folderResult;
-          text = YouTubeFunctions.FolderNameByPlaylistName(info, text, out folderResult);
-          if (folderResult != FolderByPlaylistResult.NoErrors || string.IsNullOrEmpty(text))
+          folder = YouTubeFunctions.FolderNameByPlaylistName(info, folder, out folderResult);
+          if (folderResult != FolderByPlaylistResult.NoErrors || string.IsNullOrEmpty(folder))
           {
-            MessageBox.Show(CommonData.CreateFileErrorPartOne + Strings.StringLookup.Get(5986) + text + Strings.StringLookup.Get(5994) + CommonData.CreateFileErrorPartTwo, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            MessageBox.Show(CommonData.CreateFileErrorPartOne + Strings.StringLookup.Get(5986) + folder + Strings.StringLookup.Get(5994) + CommonData.CreateFileErrorPartTwo, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             this.worker.ReportProgress(-1);
             this.worker.ReportProgress(-1);
             this.worker.ReportProgress(-1, new ProcessingString(info.Title, FreeYouTubeToDVDConverter.Properties.Resources.movieError, Strings.StringLookup.Get(6002), this.progressDlg.GetColor(ProgressColorKind.Error), 1));
             this.worker.ReportProgress(-1, new ProcessingString(CommonData.ProcessStopped, this.progressDlg.GetColor(ProgressColorKind.Error)));
-            youTubeResult = YouTubeResult.CannotSaveFile;
-            return youTubeResult;
+            return YouTubeResult.CannotSaveFile;
           }
           // Folders are recorded so Cleanup can remove them later, but only if they are left
           // empty.
-          this.createdFolders.Add(text);
+          this.createdFolders.Add(folder);
         }
         string name = FileUtils.MakeSafeName(info.Title);
-        this.outputFile = YouTubeFunctions.MakeOutputName(name, text, this.GetOutputExtension());
+        this.outputFile = YouTubeFunctions.MakeOutputName(name, folder, this.GetOutputExtension());
         // The conversion writes to a separately named file, so the downloaded source is not
         // overwritten while it is still being read.
-        this.tempOutputFile = YouTubeFunctions.MakeOutputName(FileUtils.MakeSafeName(info.Title + Strings.StringLookup.Get(6034)), text, this.GetOutputExtension());
+        this.tempOutputFile = YouTubeFunctions.MakeOutputName(FileUtils.MakeSafeName(info.Title + Strings.StringLookup.Get(6034)), folder, this.GetOutputExtension());
         VideoType videoType = this.GetVideoType();
         this.downloader.EnableMT = (this.multiThreaded ? 1 : 0);
-        youTubeResult2 = YouTubeFunctions.YouTubeOpen(info.URL, this.downloader, videoType, out errorText, YouTubeProgramType.Downloader, out this.sourceVideoType);
-        switch (youTubeResult2)
+        openResult = YouTubeFunctions.YouTubeOpen(info.URL, this.downloader, videoType, out errorText, YouTubeProgramType.Downloader, out this.sourceVideoType);
+        switch (openResult)
         {
           case YouTubeResult.NoErrors:
           case YouTubeResult.NeedConversion:
             // This is recorded before saving so OnConvertProgress can tell whether the download
             // fills a video's whole share or only half of it.
-            this.noConversionNeeded = ((youTubeResult2 == YouTubeResult.NeedConversion) ? false : true);
+            this.noConversionNeeded = openResult != YouTubeResult.NeedConversion;
             if (this.cancelRequested)
             {
               if (File.Exists(this.outputFile))
@@ -603,7 +603,7 @@ namespace YouTubeDvdConverter
             }
             try
             {
-              youTubeResult = YouTubeFunctions.YouTubeSave(this.downloader, this.outputFile);
+              saveResult = YouTubeFunctions.YouTubeSave(this.downloader, this.outputFile);
             }
             catch (Exception ex)
             {
@@ -621,11 +621,11 @@ namespace YouTubeDvdConverter
                 MessageBox.Show(CommonData.CreateFileErrorPartOne + Strings.StringLookup.Get(6058) + this.outputFile + Strings.StringLookup.Get(6066) + CommonData.CreateFileErrorPartTwo, CommonData.Information, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 this.worker.ReportProgress(-1, new ProcessingString(CommonData.ProcessStopped, this.progressDlg.GetColor(ProgressColorKind.Error)));
               }
-              youTubeResult = YouTubeResult.UnknownError;
+              saveResult = YouTubeResult.UnknownError;
             }
             break;
           default:
-            return youTubeResult2;
+            return openResult;
         }
       }
       else if (!this.cancelRequested)
@@ -640,17 +640,17 @@ namespace YouTubeDvdConverter
         }
         return YouTubeResult.ProcessStopped;
       }
-      if (youTubeResult != YouTubeResult.NoErrors)
+      if (saveResult != YouTubeResult.NoErrors)
       {
-        return youTubeResult;
+        return saveResult;
       }
       // This is reached only after a fresh save. Conversion is forced either by the chosen quality
       // or by the site reporting that the source itself needs conversion.
-      if ((youTubeResult == YouTubeResult.NoErrors && this.NeedsConversion()) || !this.noConversionNeeded)
+      if ((saveResult == YouTubeResult.NoErrors && this.NeedsConversion()) || !this.noConversionNeeded)
       {
-        youTubeResult2 = YouTubeResult.NeedConversion;
+        openResult = YouTubeResult.NeedConversion;
       }
-      return youTubeResult2;
+      return openResult;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -660,19 +660,19 @@ namespace YouTubeDvdConverter
       {
         return false;
       }
-      int num = 0;
+      int videoBitrate;
       if (YouTubeFunctions.IsFlv(this.sourceVideoType))
       {
         // Bitrate choice: an FLV source gets 300000 when its type is the enum's default value,
         // otherwise 900000. For other sources, only frames larger than 480x360 in both dimensions
         // get 2300000.
-        num = ((this.sourceVideoType == default(VideoType)) ? 300000 : 900000);
+        videoBitrate = ((this.sourceVideoType == default(VideoType)) ? 300000 : 900000);
       }
       else
       {
-        num = ((this.converter.OriginalVideoWidth > 480 && this.converter.OriginalVideoHeight > 360) ? 2300000 : 900000);
+        videoBitrate = ((this.converter.OriginalVideoWidth > 480 && this.converter.OriginalVideoHeight > 360) ? 2300000 : 900000);
       }
-      Preset preset = new Preset(0, 0, 0.0, num, 0, 0, 0, 0, 0, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty);
+      Preset preset = new Preset(0, 0, 0.0, videoBitrate, 0, 0, 0, 0, 0, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty);
       VideoType videoType = this.GetVideoType();
       // FLV qualities that need no conversion leave the output format as the converter already has
       // it.
@@ -724,7 +724,7 @@ namespace YouTubeDvdConverter
       if (this.converter.GetTimeProcessed() == -1.0)
       {
         // The timer is stopped first so a later tick cannot try to move the file a second time.
-        this.convertTimer.Change(-1, 0);
+        this.convertTimer.Change(Timeout.Infinite, 0);
         try
         {
           // The downloaded source is replaced by the converted temporary file, so outputFile names
@@ -752,7 +752,7 @@ namespace YouTubeDvdConverter
       // done, plus 12.5 for the finished download half of this one, plus up to 12.5 more as the
       // converted time reaches Duration. The download and the conversion each take half of one
       // video's share.
-      int percentProgress = (int)((double)(this.processedIndex * 100) / (double)this.videosCount + 100.0 / ((double)this.videosCount * 2.0) + this.converter.GetTimeProcessed() * 100.0 / (this.converter.Duration * (double)this.videosCount * 2.0));
+      int percentProgress = (int)((double)(this.processedIndex * 100) / this.videosCount + 100.0 / (this.videosCount * 2.0) + this.converter.GetTimeProcessed() * 100.0 / (this.converter.Duration * this.videosCount * 2.0));
       this.worker.ReportProgress(percentProgress);
       this.convertTimer.Change(100, Timeout.Infinite);
     }
@@ -774,9 +774,9 @@ namespace YouTubeDvdConverter
       }
       try
       {
-        foreach (string item in this.downloadedFiles)
+        foreach (string file in this.downloadedFiles)
         {
-          this.dvdCreater.MovieAdd(item);
+          this.dvdCreater.MovieAdd(file);
         }
       }
       catch (Exception)
@@ -794,39 +794,39 @@ namespace YouTubeDvdConverter
       this.worker.ReportProgress(-1, new ProcessingString(""));
       this.worker.ReportProgress(-1, new ProcessingString(this.dvdFolder, this.progressDlg.GetColor(ProgressColorKind.Current)));
       this.worker.ReportProgress(-1, new ProcessingString(FreeYouTubeToDVDConverter.StringResources.DVDVideoCreation, this.progressDlg.GetColor(ProgressColorKind.Current), true));
-      string text = Path.Combine(this.dvdFolder, Strings.StringLookup.Get(6102));
+      string tempFolder = Path.Combine(this.dvdFolder, Strings.StringLookup.Get(6102));
       try
       {
-        Directory.CreateDirectory(text);
-        this.dvdCreater.SetTempDirectory(text);
+        Directory.CreateDirectory(tempFolder);
+        this.dvdCreater.SetTempDirectory(tempFolder);
       }
       catch (Exception)
       {
         // If the temporary subfolder cannot be created, the DVD folder itself is used as the
         // temporary directory.
-        text = this.dvdFolder;
-        this.dvdCreater.SetTempDirectory(text);
+        tempFolder = this.dvdFolder;
+        this.dvdCreater.SetTempDirectory(tempFolder);
       }
       // Wizard 0 is used for a single movie and wizard 1 for several.
       IWizardDVDBase wizardDVDBase = this.dvdCreater.GetWizard((this.dvdCreater.MovieCount == 1) ? 0 : 1) as IWizardDVDBase;
       wizardDVDBase.Apply();
-      bool flag = false;
+      bool saveFailed = false;
       try
       {
         this.dvdCreater.Save(this.dvdFolder);
       }
       catch (Exception)
       {
-        flag = true;
+        saveFailed = true;
       }
       wizardDVDBase.Close();
       try
       {
         // Deleting the temporary directory is best effort. In the fallback case it is the DVD
         // folder itself, which holds the new DVD and stays.
-        if (text != this.dvdFolder)
+        if (tempFolder != this.dvdFolder)
         {
-          Directory.Delete(text, true);
+          Directory.Delete(tempFolder, true);
         }
       }
       catch (Exception)
@@ -837,7 +837,7 @@ namespace YouTubeDvdConverter
         this.worker.ReportProgress(-1);
         this.worker.ReportProgress(-1);
         this.worker.ReportProgress(-1, new ProcessingString(this.dvdFolder));
-        if (!flag)
+        if (!saveFailed)
         {
           this.successful = true;
           this.resultMessage = CommonData.ConversionCompleteSuccessful;
@@ -956,7 +956,7 @@ namespace YouTubeDvdConverter
     {
       // The count is read once and index 0 is removed each time, because removing shifts the
       // remaining movies down.
-      for (int i = this.dvdCreater.MovieCount, j = 0; j < i; j++)
+      for (int count = this.dvdCreater.MovieCount, j = 0; j < count; j++)
       {
         this.dvdCreater.MovieRemoveAt(0);
       }
@@ -964,16 +964,16 @@ namespace YouTubeDvdConverter
       {
         try
         {
-          foreach (string item in this.downloadedFiles)
+          foreach (string file in this.downloadedFiles)
           {
-            File.Delete(item);
+            File.Delete(file);
           }
-          foreach (string item2 in this.createdFolders)
+          foreach (string folder in this.createdFolders)
           {
             // Only empty playlist folders are removed, so files the user placed there are kept.
-            if (Directory.Exists(item2) && Directory.GetDirectories(item2).Length == 0 && Directory.GetFiles(item2).Length == 0)
+            if (Directory.Exists(folder) && Directory.GetDirectories(folder).Length == 0 && Directory.GetFiles(folder).Length == 0)
             {
-              Directory.Delete(item2, true);
+              Directory.Delete(folder, true);
             }
           }
         }
@@ -996,11 +996,11 @@ namespace YouTubeDvdConverter
       // Only modes 0 and 1 start the burner. Mode 1 adds an extra argument.
       if (this.burnerMode < 2)
       {
-        string value;
+        string burnerPath;
         try
         {
           Regedit regedit = new Regedit(Programs.APP_PATHS_REGISTRY_KEY, Regedit.HKEY.HKEY_LOCAL_MACHINE, false);
-          value = regedit.GetValue(Programs.ID.FreeDVDVideoBurner.ToString(), "");
+          burnerPath = regedit.GetValue(Programs.ID.FreeDVDVideoBurner.ToString(), "");
         }
         catch (Exception)
         {
@@ -1009,7 +1009,7 @@ namespace YouTubeDvdConverter
         }
         // If the registered burner path is missing, nothing is started and the progress dialog
         // stays open.
-        if (File.Exists(value))
+        if (File.Exists(burnerPath))
         {
           string arg = Strings.StringLookup.Get(6290) + this.dvdFolder + Strings.StringLookup.Get(6296) + Strings.StringLookup.Get(6302);
           if (this.burnerMode == 1)
@@ -1017,7 +1017,7 @@ namespace YouTubeDvdConverter
             arg += Strings.StringLookup.Get(6328);
           }
           Process process = new Process();
-          process.StartInfo.FileName = value;
+          process.StartInfo.FileName = burnerPath;
           process.StartInfo.Arguments = arg;
           process.Start();
           process.Dispose();
